@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using GNUScientificLibrary;
 using SMath.Manager;
@@ -18,6 +19,13 @@ public class PluginTests : IDisposable
     public void Dispose()
     {
         this.plugin.Dispose();
+    }
+
+    private bool Expression(ref Term[] result, params string[] args)
+    {
+        Store context = new Store();
+        return this.plugin.ExpressionEvaluation(new Term("gsl_sf_bessel_Jn_array", TermType.Function, args.Length),
+            Array.ConvertAll(args, x => new[] { new Term(x, TermType.Operand, 0) }), ref context, ref result);
     }
 
     private bool Numeric(string name, ref TNumber result, params double[] args)
@@ -56,6 +64,17 @@ public class PluginTests : IDisposable
     }
 
     [Fact]
+    public void ExpressionEvaluationAnswersWithTerms()
+    {
+        Term[] result = null;
+        Assert.True(this.Expression(ref result, "0", "1", "1"));
+        Assert.Equal(0.7651976865579666, double.Parse(result[0].Text, CultureInfo.InvariantCulture), 14);
+        Assert.Equal(0.4400505857449335, double.Parse(result[1].Text, CultureInfo.InvariantCulture), 14);
+        Assert.Equal(new[] { "2", "1", "mat" }, new[] { result[2].Text, result[3].Text, result[4].Text });
+        Assert.Equal(new Term("mat", TermType.Function, 4), result[4]);
+    }
+
+    [Fact]
     public void ErrorsReturnFalse()
     {
         TNumber result = null;
@@ -63,6 +82,9 @@ public class PluginTests : IDisposable
         Assert.DoesNotContain("[ERROR]", File.ReadAllText(Plugin.LogFile));
         Assert.False(this.Numeric("gsl_sf_bessel_Jn_array", ref result, -1, 2, 1));
         Assert.Contains("[ERROR] [Plugin.NumericEvaluation()] gsl_sf_bessel_Jn_array(3)", File.ReadAllText(Plugin.LogFile));
+        Term[] terms = null;
+        Assert.False(this.Expression(ref terms, "0", "2", "x"));
+        Assert.Contains("[ERROR] [Plugin.ExpressionEvaluation()] gsl_sf_bessel_Jn_array(3)", File.ReadAllText(Plugin.LogFile));
     }
 
     [Fact]

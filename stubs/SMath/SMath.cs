@@ -1,6 +1,8 @@
 // A plain stand-in for the types of SMath Studio, the host program that loads the plug-in.
 // It holds only the members that the plug-in, gsl64.dll, the tests and the example call.
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 
 namespace SMath.Manager
 {
@@ -89,12 +91,23 @@ namespace SMath.Math
     public class Store
     {
     }
+
+    public static class Computation
+    {
+        public static TNumber NumericCalculation(Term[] expression, Store context)
+        {
+            if (expression.Length != 1 || expression[0].Type != TermType.Operand)
+                throw new ArgumentException("Only a number can be calculated.");
+            return new TDouble(double.Parse(expression[0].Text, NumberStyles.Float, CultureInfo.InvariantCulture));
+        }
+    }
 }
 
 namespace SMath.Math.Numeric
 {
     public abstract class BaseEntry
     {
+        public abstract Term[] ToTerms();
     }
 
     public class TNumber
@@ -115,6 +128,11 @@ namespace SMath.Math.Numeric
         {
             this.D = d;
         }
+
+        public override Term[] ToTerms()
+        {
+            return new Term[] { new Term(this.D.ToString("R", CultureInfo.InvariantCulture), TermType.Operand, 0) };
+        }
     }
 
     public class TMatrix : BaseEntry
@@ -124,6 +142,17 @@ namespace SMath.Math.Numeric
         public TMatrix(TNumber[,] unit)
         {
             this.unit = unit;
+        }
+
+        public override Term[] ToTerms()
+        {
+            List<Term> terms = new List<Term>();
+            foreach (TNumber number in this.unit)
+                terms.AddRange(number.obj.ToTerms());
+            terms.Add(new Term(this.unit.GetLength(0).ToString(), TermType.Operand, 0));
+            terms.Add(new Term(this.unit.GetLength(1).ToString(), TermType.Operand, 0));
+            terms.Add(new Term("mat", TermType.Function, this.unit.Length + 2));
+            return terms.ToArray();
         }
     }
 }

@@ -60,6 +60,17 @@ namespace GNUScientificLibrary
             return true;
         }
 
+        public static bool ExpressionEvaluation(Term root, Term[][] args, ref Store context, ref Term[] result)
+        {
+            TNumber[] numbers = new TNumber[args.Length];
+            for (int i = 0; i < args.Length; i++)
+                numbers[i] = SMath.Math.Computation.NumericCalculation(args[i], context);
+            TNumber answer = null;
+            bool b = Manager.NumericEvaluation(root, numbers, ref answer);
+            result = answer.obj.ToTerms();
+            return b;
+        }
+
         #endregion Plugin members
     }
 }
