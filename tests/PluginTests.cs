@@ -41,6 +41,20 @@ public class PluginTests : IDisposable
         Assert.Equal(new[] { "gsl_sf_bessel_J0(1)", "gsl_sf_bessel_Jn_array(3)" },
             Array.ConvertAll(terms, t => t.Text + "(" + t.ArgsCount + ")"));
         Assert.Contains("2 functions loaded", File.ReadAllText(Plugin.LogFile));
+
+        File.Move(Plugin.GnuScientificLibrary, Plugin.GnuScientificLibrary + ".off");
+        try
+        {
+            Plugin missing = new Plugin();
+            missing.Initialize();
+            Assert.Empty(missing.GetTermsHandled(new SessionProfile()));
+            Assert.Contains("[ERROR] [Plugin.Initialize()]", File.ReadAllText(Plugin.LogFile));
+            Assert.DoesNotContain("0 functions loaded", File.ReadAllText(Plugin.LogFile));
+        }
+        finally
+        {
+            File.Move(Plugin.GnuScientificLibrary + ".off", Plugin.GnuScientificLibrary);
+        }
     }
 
     [Fact]

@@ -14,7 +14,7 @@ namespace GNUScientificLibrary
     {
         #region Private members
 
-        private SMath.Manager.TermInfo[] terms;
+        private SMath.Manager.TermInfo[] terms = new SMath.Manager.TermInfo[0];
         private SMath.Manager.AssemblyInfo[] dependences;
         private Assembly assembly;
 
@@ -163,6 +163,7 @@ namespace GNUScientificLibrary
             catch (Exception ex)
             {
                 Plugin.LogError("[Plugin.Initialize()] " + ex.Message);
+                return;
             }
             Plugin.LogInfo(string.Format("[Plugin.Initialize()] Successfully. {0} functions loaded.", this.terms.Length));
         }
