@@ -146,11 +146,9 @@ namespace GNUScientificLibrary
             try
             {
                 Version version = Assembly.GetExecutingAssembly().GetName().Version;
-                int Build = version.Build;
-                int Revision = version.Revision;
                 DateTime date = new DateTime(2000, 1, 1);
-                date = date.AddDays(Build);
-                date = date.AddSeconds(2 * Revision);
+                date = date.AddDays(version.Build);
+                date = date.AddSeconds(2 * version.Revision);
                 Plugin.LogInfo(string.Format("{0}, version {1}, {2} {3}", this.AssemblyTitle, version, date.ToLongDateString(), date.ToLongTimeString()));
 
                 Plugin.LogInfo("[Plugin.Initialize()] Is64Bit() = " + Plugin.Is64Bit);
@@ -239,7 +237,7 @@ namespace GNUScientificLibrary
                         b = (bool)manager.InvokeMember("NumericEvaluation",
                             BindingFlags.Static | BindingFlags.Public | BindingFlags.InvokeMethod, null, null, param);
                         TMatrix r = (TMatrix)((TNumber)param[2]).obj;
-                        result = r.unit.Length == 1 ? r.unit[0, 0] : (TNumber)(BaseEntry)r;
+                        result = r.unit.Length == 1 ? r.unit[0, 0] : r;
                     }
                     catch (Exception ex)
                     {
